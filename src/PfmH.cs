@@ -1,0 +1,329 @@
+using System;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+using Microsoft.Win32.SafeHandles;
+
+internal partial class ShimMount : PfmMount
+{
+	/// <summary>
+	/// Owned native object; the constructor takes it over from the caller.
+	/// </summary>
+	public unsafe PfmNative.PfmMount* mount;
+
+	public unsafe ShimMount(PfmNative.PfmMount** inMount)
+	{
+		// Clears the caller's pointer so the native object has a single owner and is not released
+		// twice.
+		mount = *inMount;
+		*inMount = null;
+	}
+
+	private void Destroy()
+	{
+		nl();
+	}
+
+	public virtual int Control(int controlCode, byte[] input, int inputSize, ref byte[] output, int maxOutputSize, ref int outputSize)
+	{
+		// Always returns 120, whatever arguments are passed.
+		return 120;
+	}
+
+	public virtual int WaitReady(int timeoutMsecs)
+	{
+		// Always returns 120; timeoutMsecs is not used.
+		return 120;
+	}
+
+	[HandleProcessCorruptedStateExceptions]
+	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+	{
+		if (disposing)
+		{
+			nl();
+		}
+		else
+		{
+			nl();
+		}
+	}
+
+	public void Dispose()
+	{
+		Dispose(disposing: true);
+		// Finalization is skipped after an explicit Dispose, so the native release runs only once
+		// from here.
+		GC.SuppressFinalize(this);
+	}
+}
+
+internal partial class ShimFileMount : PfmFileMount
+{
+	/// <summary>
+	/// Owned native file mount; taken over from the caller in the constructor.
+	/// </summary>
+	public unsafe PfmNative.PfmFileMount* fileMount;
+
+	public PfmMount mount;
+
+	/// <summary>
+	/// Starts out as null; set later when a UI is attached.
+	/// </summary>
+	public unsafe ShimFileMountUi* ui;
+
+	public unsafe ShimFileMount(PfmNative.PfmFileMount** inFileMount)
+	{
+		// Takes ownership and clears the caller's pointer so the object is released only once.
+		fileMount = *inFileMount;
+		*inFileMount = null;
+		ui = (ShimFileMountUi*)0;
+	}
+
+	private void Destroy()
+	{
+		nn();
+	}
+
+	[HandleProcessCorruptedStateExceptions]
+	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+	{
+		if (disposing)
+		{
+			nn();
+		}
+		else
+		{
+			nn();
+		}
+	}
+
+	public void Dispose()
+	{
+		Dispose(disposing: true);
+		GC.SuppressFinalize(this);
+	}
+}
+
+internal partial class ShimIterator : PfmIterator
+{
+	public unsafe PfmNative.PfmIterator* iterator;
+
+	public unsafe ShimIterator(PfmNative.PfmIterator** inIterator)
+	{
+		// Takes ownership and clears the caller's pointer.
+		iterator = *inIterator;
+		*inIterator = null;
+	}
+
+	private void Destroy()
+	{
+		np();
+	}
+
+	[HandleProcessCorruptedStateExceptions]
+	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+	{
+		if (disposing)
+		{
+			np();
+		}
+		else
+		{
+			np();
+		}
+	}
+
+	public void Dispose()
+	{
+		Dispose(disposing: true);
+		GC.SuppressFinalize(this);
+	}
+}
+
+internal partial class ShimMonitor : PfmMonitor
+{
+	public unsafe PfmNative.PfmMonitor* monitor;
+
+	public unsafe ShimMonitor(PfmNative.PfmMonitor** inMonitor)
+	{
+		// Takes ownership and clears the caller's pointer.
+		monitor = *inMonitor;
+		*inMonitor = null;
+	}
+
+	private void Destroy()
+	{
+		nr();
+	}
+
+	[HandleProcessCorruptedStateExceptions]
+	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+	{
+		if (disposing)
+		{
+			nr();
+		}
+		else
+		{
+			nr();
+		}
+	}
+
+	public void Dispose()
+	{
+		Dispose(disposing: true);
+		GC.SuppressFinalize(this);
+	}
+}
+
+internal partial class ShimApi : PfmApi
+{
+	/// <summary>
+	/// Holds the error code from setting up the API.
+	/// </summary>
+	public int initError;
+
+	public unsafe PfmNative.PfmApi* api;
+
+	public unsafe ShimApi(PfmNative.PfmApi** inApi)
+	{
+		// Takes ownership and clears the caller's pointer.
+		api = *inApi;
+		*inApi = null;
+	}
+
+	private void Destroy()
+	{
+		nt();
+	}
+
+	[HandleProcessCorruptedStateExceptions]
+	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+	{
+		if (disposing)
+		{
+			nt();
+		}
+		else
+		{
+			nt();
+		}
+	}
+
+	public void Dispose()
+	{
+		Dispose(disposing: true);
+		GC.SuppressFinalize(this);
+	}
+}
+
+internal partial class ShimMarshallerListResult : PfmMarshallerListResult, IDisposable
+{
+	/// <summary>
+	/// Borrowed pointer, never released here; the native side owns the list result.
+	/// </summary>
+	public unsafe PfmNative.PfmMarshallerListResult* listResult;
+
+	public unsafe ShimMarshallerListResult(PfmNative.PfmMarshallerListResult* inListResult)
+	{
+		// Unlike the other wrappers, the caller keeps its pointer, because ownership does not
+		// move.
+		listResult = inListResult;
+	}
+
+	private void Destroy()
+	{
+	}
+
+	private unsafe void Release()
+	{
+		listResult = (PfmNative.PfmMarshallerListResult*)0;
+	}
+
+	[HandleProcessCorruptedStateExceptions]
+	protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+	{
+		if (disposing)
+		{
+			// Only clears the pointer, so the wrapper can no longer reach a native object that may
+			// already be gone.
+			listResult = (PfmNative.PfmMarshallerListResult*)0;
+		}
+	}
+
+	public void Dispose()
+	{
+		Dispose(disposing: true);
+		GC.SuppressFinalize(this);
+	}
+}
+
+internal partial class ShimMarshaller : PfmMarshaller
+{
+	public unsafe PfmNative.PfmMarshaller* marshaller;
+
+	/// <summary>
+	/// Status output handle set by SetStatus.
+	/// </summary>
+	public SafeFileHandle statusWrite;
+
+	public unsafe ShimMarshaller(PfmNative.PfmMarshaller** inMarshaller)
+	{
+		// Takes ownership and clears the caller's pointer.
+		marshaller = *inMarshaller;
+		*inMarshaller = null;
+	}
+
+	private void Destroy()
+	{
+		nx();
+	}
+
+	[HandleProcessCorruptedStateExceptions]
+	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+	{
+		if (disposing)
+		{
+			nx();
+		}
+		else
+		{
+			nx();
+		}
+	}
+
+	public void Dispose()
+	{
+		Dispose(disposing: true);
+		GC.SuppressFinalize(this);
+	}
+}
+
+public class PfmStatic
+{
+	/// <summary>
+	/// Returns a PfmInst value.
+	/// </summary>
+	public static int InstallCheck()
+	{
+		return Module1.ni();
+	}
+
+	public static void ApiUnload()
+	{
+		Module1.ng();
+	}
+
+	public static void MarshallerUnload()
+	{
+		Module1.nj();
+	}
+
+	public unsafe static int Win32_GetStdoutHandle(out SafeFileHandle outHandle)
+	{
+		outHandle = null;
+		// uint.MaxValue - 10 is (DWORD)-11, which is STD_OUTPUT_HANDLE; the handle is duplicated
+		// so the caller can close its copy independently.
+		return Module1.ESafeDuplicateHandle(Module1.GetStdHandle(uint.MaxValue - 10u), out outHandle);
+	}
+}

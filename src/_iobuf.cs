@@ -1,0 +1,12 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// Opaque 48-byte native record.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 48)]
+[NativeCppClass]
+internal struct _iobuf
+{
+	private long storage;
+}
