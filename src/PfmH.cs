@@ -23,16 +23,14 @@ internal partial class ShimMount : PfmMount
 		nl();
 	}
 
-	public virtual int Control(int controlCode, byte[] input, int inputSize, ref byte[] output, int maxOutputSize, ref int outputSize)
+	public virtual unsafe int Control(int controlCode, byte[] input, int inputSize, ref byte[] output, int maxOutputSize, ref int outputSize)
 	{
-		// Always returns 120, whatever arguments are passed.
-		return 120;
+		return mount->Control(controlCode, input, inputSize, ref output, maxOutputSize, ref outputSize);
 	}
 
-	public virtual int WaitReady(int timeoutMsecs)
+	public virtual unsafe int WaitReady(int timeoutMsecs)
 	{
-		// Always returns 120; timeoutMsecs is not used.
-		return 120;
+		return mount->WaitReady(timeoutMsecs);
 	}
 
 	[HandleProcessCorruptedStateExceptions]
@@ -309,9 +307,33 @@ public class PfmStatic
 		return Module1.ni();
 	}
 
+	public unsafe static int ApiFactory(out PfmApi api)
+	{
+		api = null;
+		PfmNative.PfmApi* native = null;
+		int error = Module1.PfmApiFactory(&native);
+		if (error == 0)
+		{
+			api = new ShimApi(&native);
+		}
+		return error;
+	}
+
 	public static void ApiUnload()
 	{
 		Module1.ng();
+	}
+
+	public unsafe static int MarshallerFactory(out PfmMarshaller marshaller)
+	{
+		marshaller = null;
+		PfmNative.PfmMarshaller* native = null;
+		int error = Module1.PfmMarshallerFactory(&native);
+		if (error == 0)
+		{
+			marshaller = new ShimMarshaller(&native);
+		}
+		return error;
 	}
 
 	public static void MarshallerUnload()
