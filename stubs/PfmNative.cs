@@ -651,7 +651,7 @@ public static unsafe class PfmNative
 			}
 			else
 			{
-				RandomAccess.Write(Marshaller.status, Encoding.UTF8.GetBytes(data), 0);
+				new FileStream(Marshaller.status, FileAccess.Write, 1).Write(Encoding.UTF8.GetBytes(data));
 			}
 		}
 
