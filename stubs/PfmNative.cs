@@ -326,8 +326,8 @@ public static unsafe class PfmNative
 				{
 					return error;
 				}
-				Module1.ESafeDuplicateHandle(mcp.toFormatterWrite.DangerousGetHandle(), out var write);
-				Module1.ESafeDuplicateHandle(mcp.fromFormatterRead.DangerousGetHandle(), out var read);
+				Module1.ESafeDuplicateHandle(mcp.toFormatterWrite.DangerousGetHandle(), out SafeFileHandle write);
+				Module1.ESafeDuplicateHandle(mcp.fromFormatterRead.DangerousGetHandle(), out SafeFileHandle read);
 				m.requests = new StreamWriter(new FileStream(write, FileAccess.Write, 1)) { AutoFlush = true };
 				StreamReader reader = new StreamReader(new FileStream(read, FileAccess.Read, 1));
 				new Thread(() => Read(m, reader)) { IsBackground = true }.Start();
@@ -725,15 +725,15 @@ public static unsafe class PfmNative
 				object[] args = Args(request, parameters);
 				int list = Array.FindIndex(parameters, p => p.ParameterType.IsPointer);
 				ListAnswer answer = new ListAnswer();
-				PfmMarshallerListResult* listResult = New<PfmMarshallerListResult>(answer);
-				if (list >= 0)
+				PfmMarshallerListResult* listResult = list < 0 ? null : New<PfmMarshallerListResult>(answer);
+				if (listResult != null)
 				{
 					args[list] = Pointer.Box(listResult, parameters[list].ParameterType);
 				}
 				object result = op.Invoke(formatterOps, args);
-				listResult->Release();
-				if (list >= 0)
+				if (listResult != null)
 				{
+					listResult->Release();
 					args[list] = answer;
 				}
 				string line = JsonSerializer.Serialize(new[] { result }.Concat(args), json);
