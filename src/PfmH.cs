@@ -20,7 +20,7 @@ internal partial class ShimMount : PfmMount
 
 	private void Destroy()
 	{
-		nl();
+		Release();
 	}
 
 	public virtual unsafe int Control(int controlCode, byte[] input, int inputSize, ref byte[] output, int maxOutputSize, ref int outputSize)
@@ -38,11 +38,11 @@ internal partial class ShimMount : PfmMount
 	{
 		if (disposing)
 		{
-			nl();
+			Release();
 		}
 		else
 		{
-			nl();
+			Release();
 		}
 	}
 
@@ -79,7 +79,7 @@ internal partial class ShimFileMount : PfmFileMount
 
 	private void Destroy()
 	{
-		nn();
+		Release();
 	}
 
 	[HandleProcessCorruptedStateExceptions]
@@ -87,11 +87,11 @@ internal partial class ShimFileMount : PfmFileMount
 	{
 		if (disposing)
 		{
-			nn();
+			Release();
 		}
 		else
 		{
-			nn();
+			Release();
 		}
 	}
 
@@ -115,7 +115,7 @@ internal partial class ShimIterator : PfmIterator
 
 	private void Destroy()
 	{
-		np();
+		Release();
 	}
 
 	[HandleProcessCorruptedStateExceptions]
@@ -123,11 +123,11 @@ internal partial class ShimIterator : PfmIterator
 	{
 		if (disposing)
 		{
-			np();
+			Release();
 		}
 		else
 		{
-			np();
+			Release();
 		}
 	}
 
@@ -151,7 +151,7 @@ internal partial class ShimMonitor : PfmMonitor
 
 	private void Destroy()
 	{
-		nr();
+		Release();
 	}
 
 	[HandleProcessCorruptedStateExceptions]
@@ -159,11 +159,11 @@ internal partial class ShimMonitor : PfmMonitor
 	{
 		if (disposing)
 		{
-			nr();
+			Release();
 		}
 		else
 		{
-			nr();
+			Release();
 		}
 	}
 
@@ -192,7 +192,7 @@ internal partial class ShimApi : PfmApi
 
 	private void Destroy()
 	{
-		nt();
+		Release();
 	}
 
 	[HandleProcessCorruptedStateExceptions]
@@ -200,11 +200,11 @@ internal partial class ShimApi : PfmApi
 	{
 		if (disposing)
 		{
-			nt();
+			Release();
 		}
 		else
 		{
-			nt();
+			Release();
 		}
 	}
 
@@ -274,7 +274,7 @@ internal partial class ShimMarshaller : PfmMarshaller
 
 	private void Destroy()
 	{
-		nx();
+		Release();
 	}
 
 	[HandleProcessCorruptedStateExceptions]
@@ -282,11 +282,11 @@ internal partial class ShimMarshaller : PfmMarshaller
 	{
 		if (disposing)
 		{
-			nx();
+			Release();
 		}
 		else
 		{
-			nx();
+			Release();
 		}
 	}
 

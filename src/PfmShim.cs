@@ -11,7 +11,7 @@ internal partial class ShimMount
 		Dispose(false);
 	}
 
-	private unsafe void nl()
+	private unsafe void Release()
 	{
 		if (mount != null)
 		{
@@ -111,7 +111,7 @@ internal partial class ShimFileMount
 	/// <summary>
 	/// Releases the native file mount, then the UI that it called.
 	/// </summary>
-	private unsafe void nn()
+	private unsafe void Release()
 	{
 		if (fileMount != null)
 		{
@@ -194,7 +194,7 @@ internal partial class ShimIterator
 		Dispose(false);
 	}
 
-	private unsafe void np()
+	private unsafe void Release()
 	{
 		if (iterator != null)
 		{
@@ -219,7 +219,7 @@ internal partial class ShimMonitor
 		Dispose(false);
 	}
 
-	private unsafe void nr()
+	private unsafe void Release()
 	{
 		if (monitor != null)
 		{
@@ -246,7 +246,7 @@ internal partial class ShimApi
 		Dispose(false);
 	}
 
-	private unsafe void nt()
+	private unsafe void Release()
 	{
 		if (api != null)
 		{
@@ -346,7 +346,7 @@ internal partial class ShimMarshaller
 		Dispose(false);
 	}
 
-	private unsafe void nx()
+	private unsafe void Release()
 	{
 		if (marshaller != null)
 		{
