@@ -304,7 +304,7 @@ public class PfmStatic
 	/// </summary>
 	public static int InstallCheck()
 	{
-		return Module1.ni();
+		return Module1.PfmInstallCheck();
 	}
 
 	public unsafe static int ApiFactory(out PfmApi api)
@@ -321,7 +321,7 @@ public class PfmStatic
 
 	public static void ApiUnload()
 	{
-		Module1.ng();
+		Module1.PfmApiUnload();
 	}
 
 	public unsafe static int MarshallerFactory(out PfmMarshaller marshaller)
@@ -338,7 +338,7 @@ public class PfmStatic
 
 	public static void MarshallerUnload()
 	{
-		Module1.nj();
+		Module1.PfmMarshallerUnload();
 	}
 
 	public unsafe static int Win32_GetStdoutHandle(out SafeFileHandle outHandle)

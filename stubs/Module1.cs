@@ -12,7 +12,7 @@ internal static unsafe class Module1
 	/// <summary>
 	/// The stand-in service is always present.
 	/// </summary>
-	public static int ni()
+	public static int PfmInstallCheck()
 	{
 		return PfmInst.installed;
 	}
@@ -20,14 +20,14 @@ internal static unsafe class Module1
 	/// <summary>
 	/// No API library is loaded, so there is none to unload.
 	/// </summary>
-	public static void ng()
+	public static void PfmApiUnload()
 	{
 	}
 
 	/// <summary>
 	/// No marshaller library is loaded, so there is none to unload.
 	/// </summary>
-	public static void nj()
+	public static void PfmMarshallerUnload()
 	{
 	}
 
