@@ -74,7 +74,7 @@ internal partial class ShimFileMount : PfmFileMount
 		// Takes ownership and clears the caller's pointer so the object is released only once.
 		fileMount = *inFileMount;
 		*inFileMount = null;
-		ui = (ShimFileMountUi*)0;
+		ui = null;
 	}
 
 	private void Destroy()
@@ -235,7 +235,7 @@ internal partial class ShimMarshallerListResult : PfmMarshallerListResult, IDisp
 
 	private unsafe void Release()
 	{
-		listResult = (PfmNative.PfmMarshallerListResult*)0;
+		listResult = null;
 	}
 
 	[HandleProcessCorruptedStateExceptions]
@@ -245,7 +245,7 @@ internal partial class ShimMarshallerListResult : PfmMarshallerListResult, IDisp
 		{
 			// Only clears the pointer, so the wrapper can no longer reach a native object that may
 			// already be gone.
-			listResult = (PfmNative.PfmMarshallerListResult*)0;
+			listResult = null;
 		}
 	}
 
