@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 
-namespace b;
+namespace CrtImplementationDetails;
 
 /// <summary>
 /// Serializable, and it keeps the serialization constructor so it can cross app domain boundaries.
